@@ -1,0 +1,52 @@
+using GALRANIA.Flight.EmailService.API.EmailManager;
+using GALRANIA.Flight.EmailService.API.Models;
+using GALRANIA.Flight.EmailService.API.Utility;
+using Microsoft.Ajax.Utilities;
+using Rotativa.MVC;
+using System;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Net.Mail;
+using System.Web.Http;
+using System.Web.Mvc;
+using RouteAttribute = System.Web.Http.RouteAttribute;
+
+namespace GALRANIA.Flight.EmailService.API.Controllers
+{
+    public class HotelConfirmationController : Controller
+    {
+        [System.Web.Mvc.HttpPost]
+        public ActionResult GenerateConfiramtaionPDF(Models.HotelConfirmationDetails confirmationDetails)
+        {
+            confirmationDetails.hotel.CheckIn = Convert.ToDateTime(confirmationDetails.hotel.CheckIn).ToString("dd MMM yyyy");
+            confirmationDetails.hotel.CheckOut = Convert.ToDateTime(confirmationDetails.hotel.CheckOut).ToString("dd MMM yyyy");
+            confirmationDetails.hotel.Duration = (Convert.ToDateTime(confirmationDetails.hotel.CheckOut) - Convert.ToDateTime(confirmationDetails.hotel.CheckIn)).TotalDays.ToString();
+            confirmationDetails.hotel.TotalSellPrice = Math.Round(confirmationDetails.hotel.TotalSellPrice);
+            FileHandler.HandleExisistingFile(confirmationDetails.bookingNum, "ConfirmationPDF");
+            var totalpdf = new PartialViewAsPdf("THConfirmationPDF", confirmationDetails)
+            {
+                FileName = Server.MapPath("~/HotelConfirmationPDF/" + confirmationDetails.bookingNum + ".pdf"),
+                SaveOnServerPath = Server.MapPath("~/HotelConfirmationPDF/" + confirmationDetails.bookingNum + ".pdf")
+            };
+            return totalpdf;
+        }
+        [System.Web.Mvc.HttpPost]
+        public ActionResult GenerateInvoicePDF(Models.HotelConfirmationDetails confirmationDetails)
+        {
+            var invoiceData = new SalesInvoice();
+            confirmationDetails.hotel.CheckIn = Convert.ToDateTime(confirmationDetails.hotel.CheckIn).ToString("dd MMM yyyy");
+            confirmationDetails.hotel.CheckOut = Convert.ToDateTime(confirmationDetails.hotel.CheckOut).ToString("dd MMM yyyy");
+            confirmationDetails.hotel.Duration = (Convert.ToDateTime(confirmationDetails.hotel.CheckOut) - Convert.ToDateTime(confirmationDetails.hotel.CheckIn)).TotalDays.ToString();
+            confirmationDetails.hotel.TotalSellPrice = confirmationDetails.hotel.sellCurrency.ToLower() == "kwd" ? Math.Round(confirmationDetails.hotel.TotalSellPrice, 3) : confirmationDetails.hotel.TotalSellPrice;
+            invoiceData.confirmationData = confirmationDetails;
+            invoiceData.SalesInvoiceNo = confirmationDetails.bookingNum.Replace("KST", "INV");
+            FileHandler.HandleExisistingFile(invoiceData.SalesInvoiceNo, "SalesInvoice");
+            var totalpdf = new PartialViewAsPdf("Invoice", invoiceData)
+            {
+                FileName = Server.MapPath("~/SalesInvoicePDF/" + invoiceData.SalesInvoiceNo + ".pdf"),
+                SaveOnServerPath = Server.MapPath("~/SalesInvoicePDF/" + invoiceData.SalesInvoiceNo + ".pdf")
+            };
+            return totalpdf;
+        }
+    }
+}
