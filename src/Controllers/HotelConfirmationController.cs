@@ -1,7 +1,6 @@
 using GALRANIA.Flight.EmailService.API.EmailManager;
 using GALRANIA.Flight.EmailService.API.Models;
 using GALRANIA.Flight.EmailService.API.Utility;
-using Microsoft.Ajax.Utilities;
 using Rotativa.MVC;
 using System;
 using System.Net.Http;

@@ -95,6 +95,22 @@ namespace GALRANIA.Flight.EmailService.API.EmailManager
     // ----------------------------
     // DTO Classes for API
     // ----------------------------
+    public class MessageDto
+    {
+        public string From { get; set; }
+        public string SmtpServer { get; set; }
+        public int Port { get; set; }
+        public string UserNameFrom { get; set; }
+        public string PasswordFrom { get; set; }
+        public bool Ssl { get; set; }
+        public List<string> To { get; set; }
+        public List<string> Cc { get; set; }
+        public List<string> Bcc { get; set; }
+        public string Subject { get; set; }
+        public string Content { get; set; }
+        public List<AttachmentDto> Attachments { get; set; }
+    }
+
     public class AttachmentDto
     {
         /// <summary>

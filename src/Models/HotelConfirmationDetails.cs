@@ -27,6 +27,25 @@ namespace GALRANIA.Flight.EmailService.API.Models
         public List<Room> rooms { get; set; }
     }
 
+    public class Hotel
+    {
+        /// <summary>
+        /// CheckIn, CheckOut and Duration are text: the PDF actions write them back formatted.
+        /// </summary>
+        public string CheckIn { get; set; }
+        public string CheckOut { get; set; }
+        public string Duration { get; set; }
+        public decimal TotalSellPrice { get; set; }
+        public string sellCurrency { get; set; }
+    }
+
+    public class Traveller
+    {
+        public string Title { get; set; }
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+    }
+
     public class Room
     {
         public string RoomCode { get; set; }
