@@ -296,7 +296,7 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
                 {
                     foreach (FlightSegment segment in flight.FlightSegments)
                     {
-                        var arlData = dc.AirlineDatas.FirstOrDefault(a => a.AirlineCode.ToLower() == segment.AirlineCode);
+                        var arlData = dc.AirlineDatas.FirstOrDefault(a => a.AirlineCode.ToLower() == segment.AirlineCode.ToLower());
                         if (arlData != null)
                         {
                             segment.AirlineName = arlData.AirlineName;
