@@ -21,7 +21,7 @@ as_postgres psql -qtAc "SELECT 1 FROM pg_roles WHERE rolname = 'emailservice'" |
     || as_postgres psql -qc "CREATE ROLE emailservice LOGIN PASSWORD 'emailservice'"
 as_postgres psql -qtAc "SELECT 1 FROM pg_database WHERE datname = 'cbflightsbookingconfirmations'" | grep -q 1 \
     || as_postgres createdb -O emailservice cbflightsbookingconfirmations
-PGPASSWORD=emailservice psql -q -h 127.0.0.1 -U emailservice -d cbflightsbookingconfirmations -f db/schema.sql
+PGPASSWORD=emailservice PGOPTIONS=--client-min-messages=warning psql -q -h 127.0.0.1 -U emailservice -d cbflightsbookingconfirmations -f db/schema.sql
 
 nohup dotnet stubs/MailApi/bin/MailApi.dll http://127.0.0.1:8091/ "$root/outbox" > "$run/mailapi.log" 2>&1 &
 echo $! > "$run/mailapi.pid"

@@ -1,8 +1,8 @@
 #!/usr/bin/env bash
 # Stops what start.sh started.
 cd "$(dirname "$0")"
-run=.run
-[ -f "$run/nginx.pid" ] && nginx -e "$run/nginx-error.log" -c "$(pwd)/$run/nginx.conf" -s stop
+run=$(pwd)/.run
+[ -f "$run/nginx.pid" ] && nginx -e "$run/nginx-error.log" -c "$run/nginx.conf" -s stop
 for name in fastcgi mailapi; do
     [ -f "$run/$name.pid" ] && kill "$(cat "$run/$name.pid")" 2>/dev/null
     rm -f "$run/$name.pid"
