@@ -44,7 +44,6 @@ namespace Npgsql
             {
                 case PrimitiveTypeKind.Int32: return DbType.Int32;
                 case PrimitiveTypeKind.DateTime: return DbType.DateTime;
-                case PrimitiveTypeKind.Boolean: return DbType.Boolean;
                 default: return DbType.String;
             }
         }
