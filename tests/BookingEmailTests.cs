@@ -6,8 +6,6 @@ namespace Tests;
 
 public class BookingEmailTests
 {
-    private const string FlightEmail = "api/v1/FlightBookingEmail/SendBookingConfirmationEmail";
-
     private static async Task<JsonNode> Answer(HttpResponseMessage response)
     {
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
@@ -19,7 +17,7 @@ public class BookingEmailTests
 
     private static async Task<(JsonObject Mail, string PdfUrl)> SendFlightEmail(string number, string address, bool issued)
     {
-        var answer = await Answer(await Bookings.Post(FlightEmail, Bookings.Flight(number, address, issued)));
+        var answer = await Answer(await Bookings.Post(Bookings.FlightEmail, Bookings.Flight(number, address, issued)));
         Assert.Equal("Success", (string?)answer["message"]);
         var folder = Service.MailFolder(address);
         Assert.Equal(new[] { number + ".pdf" }, Attachments(folder));
@@ -40,7 +38,7 @@ public class BookingEmailTests
         Assert.Contains("<td>Miss Lina Walker</td><td>Child</td>", body);
         Assert.Contains("/hotels/Kochi/11-Oct-2026/14-Oct-2026/KW/2-0/KWD?searchID=", body);
         Assert.EndsWith($"/ConfirmationPDF/{number}.pdf", pdfUrl);
-        var row = Assert.Single(JsonNode.Parse(await Service.Http.GetStringAsync("api/v1/EmailDetails/GetEmailDetailsByCB?cb=" + number))!.AsArray())!;
+        var row = Assert.Single(await Service.EmailLog("GetEmailDetailsByCB?cb=" + number))!;
         Assert.Equal("Success", (string?)row["EmailSendingStatus"]);
         Assert.Equal(pdfUrl, (string?)row["TicketPDFPath"]);
     }
@@ -62,7 +60,7 @@ public class BookingEmailTests
         var booking = Bookings.Flight(Bookings.NewNumber("CB"), Service.NewAddress());
         booking.Remove("PNRNo");
 
-        var response = await Bookings.Post(FlightEmail, booking);
+        var response = await Bookings.Post(Bookings.FlightEmail, booking);
 
         Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
         Assert.Contains("No PNR No exists in Request", await response.Content.ReadAsStringAsync());

@@ -6,6 +6,8 @@ namespace Tests;
 /// <summary>Bookings as the booking site posts them.</summary>
 internal static class Bookings
 {
+    public const string FlightEmail = "api/v1/FlightBookingEmail/SendBookingConfirmationEmail";
+
     public static string NewNumber(string prefix) => prefix + Guid.NewGuid().ToString("N")[..10].ToUpperInvariant();
 
     /// <summary>A CBDetails: two passengers (with ticket numbers once issued), two flights.</summary>

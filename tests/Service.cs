@@ -17,6 +17,10 @@ internal static class Service
 
     public static string Site(string path) => Path.Combine(Root, "src", path);
 
+    /// <summary>Rows of the email log, as api/v1/EmailDetails answers a query.</summary>
+    public static async Task<JsonArray> EmailLog(string query) =>
+        JsonNode.Parse(await Http.GetStringAsync("api/v1/EmailDetails/" + query))!.AsArray();
+
     public static string NewAddress() => $"guest-{Guid.NewGuid():N}@mail.example";
 
     /// <summary>The folder of the one mail that reached the outbox for this recipient.</summary>
