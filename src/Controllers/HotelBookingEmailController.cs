@@ -83,7 +83,7 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
                 return sw.GetStringBuilder().ToString();
             }
         }
-        private static string MapPdfPath(string folder, string number)
+        internal static string MapPdfPath(string folder, string number)
         {
             string baseDir = Path.GetFullPath(System.Web.Hosting.HostingEnvironment.MapPath("~/" + folder));
             if (!baseDir.EndsWith(Path.DirectorySeparatorChar.ToString()))

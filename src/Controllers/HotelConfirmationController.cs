@@ -21,11 +21,12 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
             confirmationDetails.hotel.CheckOut = Convert.ToDateTime(confirmationDetails.hotel.CheckOut).ToString("dd MMM yyyy");
             confirmationDetails.hotel.Duration = (Convert.ToDateTime(confirmationDetails.hotel.CheckOut) - Convert.ToDateTime(confirmationDetails.hotel.CheckIn)).TotalDays.ToString();
             confirmationDetails.hotel.TotalSellPrice = Math.Round(confirmationDetails.hotel.TotalSellPrice);
+            string pdfFilePath = HotelBookingEmailController.MapPdfPath("HotelConfirmationPDF", confirmationDetails.bookingNum);
             FileHandler.HandleExisistingFile(confirmationDetails.bookingNum, "ConfirmationPDF");
             var totalpdf = new PartialViewAsPdf("THConfirmationPDF", confirmationDetails)
             {
-                FileName = Server.MapPath("~/HotelConfirmationPDF/" + confirmationDetails.bookingNum + ".pdf"),
-                SaveOnServerPath = Server.MapPath("~/HotelConfirmationPDF/" + confirmationDetails.bookingNum + ".pdf")
+                FileName = pdfFilePath,
+                SaveOnServerPath = pdfFilePath
             };
             return totalpdf;
         }
@@ -39,11 +40,12 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
             confirmationDetails.hotel.TotalSellPrice = confirmationDetails.hotel.sellCurrency.ToLower() == "kwd" ? Math.Round(confirmationDetails.hotel.TotalSellPrice, 3) : confirmationDetails.hotel.TotalSellPrice;
             invoiceData.confirmationData = confirmationDetails;
             invoiceData.SalesInvoiceNo = confirmationDetails.bookingNum.Replace("KST", "INV");
+            string pdfFilePath = HotelBookingEmailController.MapPdfPath("SalesInvoicePDF", invoiceData.SalesInvoiceNo);
             FileHandler.HandleExisistingFile(invoiceData.SalesInvoiceNo, "SalesInvoice");
             var totalpdf = new PartialViewAsPdf("Invoice", invoiceData)
             {
-                FileName = Server.MapPath("~/SalesInvoicePDF/" + invoiceData.SalesInvoiceNo + ".pdf"),
-                SaveOnServerPath = Server.MapPath("~/SalesInvoicePDF/" + invoiceData.SalesInvoiceNo + ".pdf")
+                FileName = pdfFilePath,
+                SaveOnServerPath = pdfFilePath
             };
             return totalpdf;
         }
