@@ -82,6 +82,17 @@ public class BookingEmailTests
         Assert.Contains("Deluxe Double", (string)Service.Message(folder)["Content"]!);
     }
 
+    [Fact]
+    public async Task HotelBookingEmailThatTheRelayRefusesIsReportedAsFailure()
+    {
+        var booking = Bookings.Hotel(Bookings.NewNumber("KST"), Service.NewAddress());
+        booking.Remove("mail");
+
+        var answer = await Answer(await Bookings.Post("api/v1/HotelBookingEmail/SendBookingHotelConfirmationEmail", booking));
+
+        Assert.Equal("Failure", (string?)answer["emailStatus"]);
+    }
+
     [Theory]
     [InlineData(true, false)]
     [InlineData(false, true)]

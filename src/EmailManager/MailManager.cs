@@ -75,11 +75,12 @@ namespace GALRANIA.Flight.EmailService.API.EmailManager
                     // Call Email API
                     // ---------------------------
                     SimpleLogger.Log("Calling Email API...");
-                    // A non-success status code does not throw. The response body is only logged.
+                    // A non-success status code throws once the response body is logged.
                     var response = await client.PostAsync(apiUrl, content);
                     var responseString = await response.Content.ReadAsStringAsync();
 
                     SimpleLogger.Log("Email API Response: " + responseString);
+                    response.EnsureSuccessStatusCode();
                 }
             }
             catch (Exception ex)
