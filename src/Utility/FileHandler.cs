@@ -18,7 +18,7 @@ namespace GALRANIA.Flight.EmailService.API.Utility
                 var FilePath = "";
                 if (Type == "SalesInvoice")
                 {
-                     FilePath = "C:\\SOLMEREXPublish\\SOLMEREX_EmailService\\SalesInvoicePDF"+ fileName + ".pdf";
+                     FilePath = "C:\\SOLMEREXPublish\\SOLMEREX_EmailService\\SalesInvoicePDF\\"+ fileName + ".pdf";
                 }
                 else if (Type == "ConfirmationPDF")
                 {
