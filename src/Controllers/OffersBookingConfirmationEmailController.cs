@@ -154,11 +154,14 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
             }
             try
             {
-                UpdateBookingDataToDBFlights(offerConfirmation.fligtObj, flightsUniqueID, emailSendingStatus, fPdfUri, "");
+                if (offerConfirmation.fligtObj != null)
+                {
+                    UpdateBookingDataToDBFlights(offerConfirmation.fligtObj, flightsUniqueID, emailSendingStatus, fPdfUri, "");
+                }
             }
             catch (Exception ex)
             {
-                Ok(new { EmailSendingStatus = "Email Status is:" + emailSendingStatus + ", But DB may not be updated due to " + ex.Message, FligtPdfPath = fPdfUri });
+                return Ok(new { EmailSendingStatus = "Email Status is:" + emailSendingStatus + ", But DB may not be updated due to " + ex.Message, FligtPdfPath = fPdfUri });
             }
             return Ok(new { EmailSendingStatus = emailSendingStatus, HotelPdfPath = hPdfUri, FlightPdfPath = "", FligtPdfPath = fPdfUri });
         }
