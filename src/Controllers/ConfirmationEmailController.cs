@@ -34,7 +34,7 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
                         {
                             foreach (var segment in flight.FlightSegments)
                             {
-                                TimeSpan dt = TimeSpan.Parse(segment.TransitTime as string);
+                                if (!TimeSpan.TryParse(segment.TransitTime as string, out TimeSpan dt)) continue;
                                 int transitTime = (int)dt.TotalMinutes;
                                 segment.TransitTime = transitTime;
                             }
@@ -139,7 +139,7 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
                            DepartureAirport="Kuwait Intl(KWI)",
                            AirlineName="Kuwait Airways",
                            AirlineCode="KU",
-                           ArrivalDate=new DateTime(11, 10, 18, 04, 20, 00),
+                           ArrivalDate=new DateTime(2018, 10, 11, 04, 20, 00),
                            ArrivalTerminal="3",
                            ArrivalCity="Kochi",
                            ArrivalAirport="Kochi Intl Airport(COK)",
@@ -155,7 +155,7 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
                            DepartureAirport="Kuwait Intl(KWI)",
                            AirlineName="Kuwait Airways",
                            AirlineCode="KU",
-                           ArrivalDate=new DateTime(11, 10, 18, 04, 20, 00),
+                           ArrivalDate=new DateTime(2018, 10, 11, 04, 20, 00),
                            ArrivalTerminal="3",
                            ArrivalCity="Kochi",
                            ArrivalAirport="Kochi Intl Airport(COK)",
@@ -171,7 +171,7 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
                            DepartureAirport="Kuwait Intl(KWI)",
                            AirlineName="Kuwait Airways",
                            AirlineCode="KU",
-                           ArrivalDate=new DateTime(11, 10, 18, 04, 20, 00),
+                           ArrivalDate=new DateTime(2018, 10, 11, 04, 20, 00),
                            ArrivalTerminal="3",
                            ArrivalCity="Kochi",
                            ArrivalAirport="Kochi Intl Airport(COK)",
@@ -187,7 +187,7 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
                            DepartureAirport="Kuwait Intl(KWI)",
                            AirlineName="Kuwait Airways",
                            AirlineCode="KU",
-                           ArrivalDate=new DateTime(11, 10, 18, 04, 20, 00),
+                           ArrivalDate=new DateTime(2018, 10, 11, 04, 20, 00),
                            ArrivalTerminal="3",
                            ArrivalCity="Kochi",
                            ArrivalAirport="Kochi Intl Airport(COK)",
@@ -203,7 +203,7 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
                            DepartureAirport="Kuwait Intl(KWI)",
                            AirlineName="Kuwait Airways",
                            AirlineCode="KU",
-                           ArrivalDate=new DateTime(11, 10, 18, 04, 20, 00),
+                           ArrivalDate=new DateTime(2018, 10, 11, 04, 20, 00),
                            ArrivalTerminal="3",
                            ArrivalCity="Kochi",
                            ArrivalAirport="Kochi Intl Airport(COK)",
@@ -226,7 +226,7 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
                            DepartureAirport="Kochi Intl Airport(COK)",
                            AirlineName="Kuwait Airways",
                            AirlineCode="KU",
-                           ArrivalDate=new DateTime(25, 10, 18, 8, 00, 00),
+                           ArrivalDate=new DateTime(2018, 10, 25, 8, 00, 00),
                            ArrivalTerminal="M",
                            ArrivalCity="Kuwait",
                            ArrivalAirport="Kuwait Intl(KWI)",
@@ -243,7 +243,7 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
                            DepartureAirport="Kochi Intl Airport(COK)",
                            AirlineName="Kuwait Airways",
                            AirlineCode="KU",
-                           ArrivalDate=new DateTime(25, 10, 18, 8, 00, 00),
+                           ArrivalDate=new DateTime(2018, 10, 25, 8, 00, 00),
                            ArrivalTerminal="M",
                            ArrivalCity="Kuwait",
                            ArrivalAirport="Kuwait Intl(KWI)",
