@@ -34,8 +34,8 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
                         {
                             foreach (var segment in flight.FlightSegments)
                             {
-                                if (!TimeSpan.TryParse(segment.TransitTime as string, out TimeSpan dt)) continue;
-                                int transitTime = (int)dt.TotalMinutes;
+                                if (!TimeSpan.TryParse(segment.TransitTime as string, out TimeSpan transitSpan)) continue;
+                                int transitTime = (int)transitSpan.TotalMinutes;
                                 segment.TransitTime = transitTime;
                             }
                         }
@@ -43,11 +43,11 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
                 }
                 catch { }
 
-                var actionPDf = "SOLMEREXFlight";
+                var pdfViewName = "SOLMEREXFlight";
 
                 if (flightDetails?.CBFlightDetails?.Language?.ToLower() == "ar")
                 {
-                    actionPDf = "SOLMEREXFlightAR";
+                    pdfViewName = "SOLMEREXFlightAR";
                 }
 
                 if (string.IsNullOrEmpty(flightDetails.CBFlightDetails.Pax[0].TicketNumber))
@@ -57,7 +57,7 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
                     {
                         try
                         {
-                            pdfResult = new PartialViewAsPdf(actionPDf, flightDetails)
+                            pdfResult = new PartialViewAsPdf(pdfViewName, flightDetails)
                             {
                                 FileName = pdfFilePath,
                                 SaveOnServerPath = pdfFilePath
@@ -77,7 +77,7 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
                     {
                         try
                         {
-                            pdfResult = new PartialViewAsPdf(actionPDf, flightDetails)
+                            pdfResult = new PartialViewAsPdf(pdfViewName, flightDetails)
                             {
                                 FileName = pdfFilePath,
                                 SaveOnServerPath = pdfFilePath
@@ -296,11 +296,11 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
                 {
                     foreach (FlightSegment segment in flight.FlightSegments)
                     {
-                        var arlData = dc.AirlineDatas.FirstOrDefault(a => a.AirlineCode.ToLower() == segment.AirlineCode.ToLower());
-                        if (arlData != null)
+                        var airlineData = dc.AirlineDatas.FirstOrDefault(a => a.AirlineCode.ToLower() == segment.AirlineCode.ToLower());
+                        if (airlineData != null)
                         {
-                            segment.AirlineName = arlData.AirlineName;
-                            segment.AirlineLogo = arlData.AirlineLogoEncodedBase64;
+                            segment.AirlineName = airlineData.AirlineName;
+                            segment.AirlineLogo = airlineData.AirlineLogoEncodedBase64;
                         }
                         else
                         {

@@ -313,24 +313,24 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
         }
         private string GenerateHotelSearchURLFlights(CBDetails flightData)
         {
-            var hotelURLOrigin = System.Configuration.ConfigurationManager.AppSettings["HotelSearchURL"];
-            string nextArrivalCity = "";
-            string nextRooms = "";
+            var hotelSearchURL = System.Configuration.ConfigurationManager.AppSettings["HotelSearchURL"];
+            string cityCode = "";
+            string roomDetails = "";
             int checkinDelay = 0;
             int checkoutDelay = 0;
-            var nextLeg = flightData.Flights[0].FlightSegments.LastOrDefault();
-            if (nextLeg != null)
+            var lastFlight = flightData.Flights[0].FlightSegments.LastOrDefault();
+            if (lastFlight != null)
             {
-                nextArrivalCity = nextLeg.ArrivalCity;
-                nextRooms = "2-0";
-                string nextCheckIn = nextLeg.ArrivalDate.ToString("dd-MMM-yyyy");
-                string nextCheckOut = nextLeg.ArrivalDate.AddDays(3).ToString("dd-MMM-yyyy");
-                string searchCurrency = "KWD";
-                string nextCountry = "KW";
-                string searchID = RandomGenerators.GetNewCode();
-                hotelURLOrigin += nextArrivalCity + "/" + nextCheckIn + "/" + nextCheckOut + "/" + nextCountry + "/" + nextRooms + "/" + searchCurrency + "?searchID=" + searchID;
+                cityCode = lastFlight.ArrivalCity;
+                roomDetails = "2-0";
+                string checkInDate = lastFlight.ArrivalDate.ToString("dd-MMM-yyyy");
+                string checkOutDate = lastFlight.ArrivalDate.AddDays(3).ToString("dd-MMM-yyyy");
+                string currency = "KWD";
+                string locale = "KW";
+                string searchId = RandomGenerators.GetNewCode();
+                hotelSearchURL += cityCode + "/" + checkInDate + "/" + checkOutDate + "/" + locale + "/" + roomDetails + "/" + currency + "?searchID=" + searchId;
             }
-            return hotelURLOrigin;
+            return hotelSearchURL;
         }
     }
 }
