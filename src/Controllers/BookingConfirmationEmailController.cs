@@ -269,8 +269,6 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
             string hotelSearchURL = ConfigurationManager.AppSettings["HotelSearchURL"];
             string cityCode = "";
             string roomDetails = "";
-           
-            int adult = 0, child = 0;
             var lastFlight = flightData.Flights[0].FlightSegments.LastOrDefault();
             if (lastFlight!=null)
             {

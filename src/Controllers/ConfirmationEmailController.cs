@@ -311,7 +311,6 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
                 }
             }
 
-            var filePath = Server.MapPath("~/ConfirmationPDF/" + flightData.HGNumber + ".pdf");
             var model = new CBDetailsViewModel();
             model.CBFlightDetails = flightData;
             return View("UpdatedEmailBody", model);

@@ -26,7 +26,6 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
             var ConfirmationPDFURL = "";
             var SalesInvoicePDFURL = "";
             var confirmationFilePath = "";
-            var salesInvoiceFilePath = "";
             var emailStatus = "";
             //Generate Confiramtion PDF
             try

@@ -219,7 +219,6 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
             client.Timeout = TimeSpan.FromMinutes(30);
             if (type == "ConfirmationPDF")
             {
-                string jsonData = JsonConvert.SerializeObject(confirmationDetails);
                 HttpResponseMessage response = client.PostAsJsonAsync("HotelConfirmation/GenerateConfiramtaionPDF", confirmationDetails).Result;
                 response.EnsureSuccessStatusCode();
             }
@@ -316,8 +315,6 @@ namespace GALRANIA.Flight.EmailService.API.Controllers
             var hotelSearchURL = System.Configuration.ConfigurationManager.AppSettings["HotelSearchURL"];
             string cityCode = "";
             string roomDetails = "";
-            int checkinDelay = 0;
-            int checkoutDelay = 0;
             var lastFlight = flightData.Flights[0].FlightSegments.LastOrDefault();
             if (lastFlight != null)
             {
